@@ -1,21 +1,12 @@
 using PELDEBEX.Library.ClientLibrary;
-using PELDEBEX.Client.Drawing;
-using PELDEBEX.Client.Entity.NewUpdate;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework.DragDrop;
-using PELDEBEX.Client.Framework.EventArgs;
 using PELDEBEX.Client.Framework.Scan.LogPanel.EventArgs;
-using PELDEBEX.Client.Framework.Scan.TreeList;
-using PELDEBEX.Client.Framework.TreeListViews;
-using PELDEBEX.Client.Framework.Common;
 using PELDEBEX.Client.Icon;
 
 using PELDEBEX.Client.Language;
-using PELDEBEX.Library.LicenseSupport;
 using PELDEBEX.ServerCluster.Common;
-using PELDEBEX.ServerCluster.Object;
-using PELDEBEX.ServerCluster.Relation;
 using PELDEBEX.ServerCluster.Scan;
 
 
@@ -34,7 +25,12 @@ namespace PELDEBEX.Client.Scan.LogPanel
 
         #region Constructor
 
-        public CommentWorker(Library.BaseTreeList.CtrlBaseTreeList<NewScanEventArgs> treeList, IScanDB itemDB)
+        public CommentWorker(Library.BaseTreeList.ctrlBaseTreeList<NewScanEventArgs> treeList) :
+            this(treeList, ServerProvider.Server.ScanDB)
+        {
+        }
+
+        public CommentWorker(Library.BaseTreeList.ctrlBaseTreeList<NewScanEventArgs> treeList, IScanDB itemDB)
         {
             m_treeList = treeList;
 			

@@ -3,19 +3,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework.DragDrop;
-using PELDEBEX.Client.Framework.EventArgs;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Client.Framework.Scan.LogPanel.EventArgs;
-using PELDEBEX.Client.Framework.Common;
-using PELDEBEX.Client.Framework.Scan.TreeList;
-using PELDEBEX.Client.Framework.TreeListViews;
-using PELDEBEX.Client.CStatus;
 using PELDEBEX.Client.Global;
-using PELDEBEX.ClientCluster;
 using PELDEBEX.ServerCluster.Common;
-using PELDEBEX.ServerCluster.Global;
-using PELDEBEX.ServerCluster.Exception;
-using PELDEBEX.ServerCluster.Object;
 using PELDEBEX.ServerCluster.Scan;
 
 
@@ -31,7 +22,12 @@ namespace PELDEBEX.Client.Scan.LogPanel
 
         #region Constructor
 
-        public CopyWorker(Library.BaseTreeList.CtrlBaseTreeList<NewScanEventArgs> treeList,IScanDB itemDB)
+        public CopyWorker(Library.BaseTreeList.ctrlBaseTreeList<NewScanEventArgs> treeList) :
+            this(treeList, ServerProvider.Server.ScanDB)
+        {
+        }
+
+        public CopyWorker(Library.BaseTreeList.ctrlBaseTreeList<NewScanEventArgs> treeList,IScanDB itemDB)
         {
             m_treeList = treeList;
 			

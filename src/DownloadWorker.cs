@@ -15,11 +15,11 @@ namespace PELDEBEX.Client.Scan.LogPanel
     {
         IScanDB itemDB;
 
-        public DownloadWorker(CtrlBaseTreeList<NewScanEventArgs> treeList)
+        public DownloadWorker(ctrlBaseTreeList<NewScanEventArgs> treeList)
         {
 
             m_treeList = treeList;
-            m_itemType = ServerCluster.Object.ItemType.Scan;
+            m_itemType = ServerCluster.Common.ItemType.Scan;
         }
 
         protected override string Download(NewScanEventArgs args, bool ifRaiseProgress)

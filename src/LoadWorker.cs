@@ -16,6 +16,11 @@ namespace PELDEBEX.Client.Scan.LogPanel
     {
         private readonly IScanDB _itemDB;
 
+        public LoadWorker(ITreeListHost<NewScanEventArgs> host) :
+            this(host, ServerProvider.Server.ScanDB)
+        {
+        }
+
         /// <summary>
         /// The scan store is supplied by the caller rather than read from the server proxy, so one
         /// instance serves every load.
@@ -24,7 +29,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
         {
             Host = host;
             _itemDB = itemDB;
-            m_itemType = ServerCluster.Object.ItemType.Scan ;
+            m_itemType = ServerCluster.Common.ItemType.Scan ;
             // Keeps every record the base class loads instead of trimming older ones.
             KeepAllRecord = true;
         }

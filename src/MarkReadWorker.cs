@@ -11,10 +11,10 @@ namespace PELDEBEX.Client.Scan.LogPanel
     /// </summary>
     public class MarkReadWorker : Library.BaseWorker.MarkReadWorker<NewScanEventArgs>
     {
-        public MarkReadWorker(CtrlBaseTreeList<NewScanEventArgs> treeList)
+        public MarkReadWorker(ctrlBaseTreeList<NewScanEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = ServerCluster.Object.ItemType.Scan;
+            m_itemType = ServerCluster.Common.ItemType.Scan;
         }
     }
 }

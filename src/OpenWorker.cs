@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
-using Microsoft.Extensions.Logging;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Library.BaseTreeList;
 using PELDEBEX.ServerCluster.Common;
@@ -22,10 +21,10 @@ namespace PELDEBEX.Client.Scan.LogPanel
     {
         IScanDB itemDB;
 
-        public OpenWorker(CtrlBaseTreeList<NewScanEventArgs> treeList)
+        public OpenWorker(ctrlBaseTreeList<NewScanEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = ServerCluster.Object.ItemType.Scan;
+            m_itemType = ServerCluster.Common.ItemType.Scan;
         }
 
         protected override string Download(NewScanEventArgs args, bool ifRaiseProgress)
@@ -43,8 +42,8 @@ namespace PELDEBEX.Client.Scan.LogPanel
 
                 // The target is temp folder + separator + formatted file name, so two scans with
                 // the same name map to the same path.
-                string targetPath = string.Format("{0}{1}{2}", Utils.Common.Disk.GetTempFolder(Global.Global.TempPath), Path.DirectorySeparatorChar,
-                    Utils.Common.Format.FormatFilename(args.Scan.FileName));
+                string targetPath = string.Format("{0}{1}{2}", PELDEBEX.Library.ClientLibrary.Disk.GetTempFolder(Global.Global.TempPath), Path.DirectorySeparatorChar,
+                    PELDEBEX.Library.CommonLibrary.Format.FormatFilename(args.Scan.FileName));
 
                 // File.Move throws if targetPath already exists, so reopening a scan whose file is
                 // still there fails here.
@@ -92,7 +91,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
                 }
                 catch (Exception e)
                 {
-                    m_logger.LogError(e, "");
+                    m_logger.Error(e);
                     PELDEBEX.Library.FormLibrary.PELDEBEXMessageBox.Show(e.Message, LanguageService.GetString("SCAN_MESSAGE_BOX_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                     // Returning an empty list skips the base post-processing for every item,
                     // including those already opened.

@@ -84,8 +84,8 @@ namespace PELDEBEX.Client.Scan.LogPanel
                 #region Download the business card xml file first
                 try
                 {
-                    // Only XML scans produce a server path; other scan types yield an empty string
-                    // here.
+                    // Only business card scans (the XML file) produce a server path; other scan
+                    // types yield an empty string here.
                     filepath = GetBusinessCardFileFromServer(args);
                     binaryFilePath = PELDEBEX.Library.ClientLibrary.Disk.MovePath(ServerCluster.Common.ItemType.BUSINESS_CARD, filepath);
                 }
@@ -216,12 +216,12 @@ namespace PELDEBEX.Client.Scan.LogPanel
         }
 
         /// <summary>
-        /// Returns an empty string unless the scan is an XML scan.
+        /// Returns an empty string unless the scan is a business card scan.
         /// </summary>
         private string GetBusinessCardFileFromServer(NewScanEventArgs args)
         {
             string filePath = string.Empty;
-            if (args.Scan.ScanFileType == ScanType.XML)
+            if (args.Scan.ScanFileType == ScanType.BusinessCard)
             {
                 // Only load xml file
                 filePath = m_itemDB.ReadPath(args.Scan.Id);

@@ -11,10 +11,10 @@ namespace PELDEBEX.Client.Scan.LogPanel
     /// </summary>
     public class RemoveWorker : Library.BaseWorker.RemoveWorker<NewScanEventArgs>
     {
-        public RemoveWorker(CtrlBaseTreeList<NewScanEventArgs> treeList)
+        public RemoveWorker(ctrlBaseTreeList<NewScanEventArgs> treeList)
         {
             m_treeList = treeList;
-            m_itemType = ServerCluster.Object.ItemType.Scan;
+            m_itemType = ServerCluster.Common.ItemType.Scan;
         }
     }
 }

@@ -11,7 +11,6 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraBars;
 using DevExpress.Utils.Drawing;
-using DevExpress.Utils.Menu;
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.ServerCluster.Property;
 using PELDEBEX.ServerCluster.License;

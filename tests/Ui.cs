@@ -1,0 +1,165 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using PELDEBEX.Client;
+using PELDEBEX.Client.Framework.Scan.LogPanel.EventArgs;
+using PELDEBEX.Library.BaseTreeList;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PELDEBEX.Tests
+{
+    /// <summary>
+    /// Runs the client as Program builds it, on a UI thread of its own, over a server folder made for the test.
+    /// </summary>
+    public sealed class Ui
+    {
+        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "peldebex-test-" + Guid.NewGuid());
+        public frmMain Main { get; private set; }
+        public ctrlBaseTreeList<NewScanEventArgs> List { get; private set; }
+
+        public static void Run(Action<Ui> body, params string[] files)
+        {
+            Ui ui = new Ui();
+            foreach (string file in files)
+                ui.Write(file, "png");
+            OnUiThread(() =>
+            {
+                try
+                {
+                    ui.Main = Program.Start(ui.Folder, "alice");
+                    Client.Global.Global.TempPath = Path.Combine(ui.Folder, "temp");
+                    ui.Main.Show();
+                    ui.List = Find<ctrlBaseTreeList<NewScanEventArgs>>(ui.Main);
+                    WaitUntil(() => Client.Global.Global.IsFinishedLoading);
+                    Pump(300);
+                    body(ui);
+                }
+                finally
+                {
+                    ui.Main?.Dispose();
+                    Client.Access.Proxy.ServerProvider.Server.Dispose();
+                }
+            });
+        }
+
+        /// <summary>Runs the body on an STA thread with a WinForms message loop context, as the program's UI runs.</summary>
+        public static void OnUiThread(Action body)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
+        /// <summary>Writes alice/NAME (a small PNG, or the text given) into the server folder.</summary>
+        public string Write(string name, string content, string contact = "alice")
+        {
+            string path = Path.Combine(Folder, contact, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            if (content == "png")
+            {
+                using (Bitmap bitmap = new Bitmap(40, 30))
+                    bitmap.Save(path, ImageFormat.Png);
+            }
+            else
+                File.WriteAllText(path, content);
+            return path;
+        }
+
+        public string[] Subjects => List.Nodes.Select(n => (string)n.GetValue("Subject")).ToArray();
+
+        public NewScanEventArgs Args(string subject) => List.Args.Single(a => a.Scan.FileName == subject);
+
+        public void Select(params string[] subjects)
+        {
+            List.ClearSelection();
+            foreach (DataGridViewRow row in List.Rows)
+                row.Selected = subjects.Contains((string)row.Cells["Subject"].Value);
+            Pump(100);
+        }
+
+        public ToolStripItem Button(string name) => Find<ToolStrip>(Main).Items[name];
+
+        public void Click(string name)
+        {
+            Button(name).PerformClick();
+            Pump(100);
+        }
+
+        public static void Pump(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        public static void WaitUntil(Func<bool> condition, int ms = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>
+        /// Answers the next dialog that opens: the handler gets the form and says how it closes.
+        /// </summary>
+        public static string Text(Form form) => form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text;
+
+        public static void Answer(Func<Form, DialogResult?> handler)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (form == null)
+                    return;
+                timer.Dispose();
+                DialogResult? result = handler(form);
+                if (result != null)
+                    form.DialogResult = result.Value;
+            };
+            timer.Start();
+        }
+
+        public static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T found)
+                    return found;
+                T inner = Find<T>(child);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+    }
+}
