@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -29,6 +30,11 @@ namespace PELDEBEX.Tests
             Ui ui = new Ui();
             foreach (string file in files)
                 ui.Write(file, "png");
+            Run(body, ui);
+        }
+
+        public static void Run(Action<Ui> body, Ui ui)
+        {
             OnUiThread(() =>
             {
                 try
@@ -43,33 +49,55 @@ namespace PELDEBEX.Tests
                 }
                 finally
                 {
-                    ui.Main?.Dispose();
                     Client.Access.Proxy.ServerProvider.Server.Dispose();
+                    Pump(300);
+                    ui.Main?.Dispose();
                 }
             });
         }
 
-        /// <summary>Runs the body on an STA thread with a WinForms message loop context, as the program's UI runs.</summary>
+        /// <summary>
+        /// Runs the body on the one UI thread of the test run: mono posts every WindowsFormsSynchronizationContext's
+        /// messages to the thread that made the first one, as in the program, which has one UI thread.
+        /// </summary>
         public static void OnUiThread(Action body)
         {
             Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                m_work.Add(() =>
+                {
+                    try
+                    {
+                        body();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
+        private static readonly BlockingCollection<Action> m_work = StartUiThread();
+
+        private static BlockingCollection<Action> StartUiThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
             Thread thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                try
-                {
-                    body();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
+                foreach (Action action in work.GetConsumingEnumerable())
+                    action();
             });
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
-            if (error != null)
-                throw new Exception(error.Message, error);
+            return work;
         }
 
         /// <summary>Writes alice/NAME (a small PNG, or the text given) into the server folder.</summary>
@@ -99,11 +127,19 @@ namespace PELDEBEX.Tests
             Pump(100);
         }
 
-        public ToolStripItem Button(string name) => Find<ToolStrip>(Main).Items[name];
+        public ToolStripItem Button(string name) => List.ContextMenuStrip.Items[name];
 
         public void Click(string name)
         {
             Button(name).PerformClick();
+            Pump(100);
+        }
+
+        /// <summary>Sends the key to the list as the message loop would.</summary>
+        public void Key(Keys key)
+        {
+            Message message = Message.Create(List.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+            List.PreProcessMessage(ref message);
             Pump(100);
         }
 

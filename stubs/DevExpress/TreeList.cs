@@ -209,7 +209,7 @@ namespace DevExpress.XtraTreeList
     {
         private readonly TreeList m_list;
         internal TreeListMultiSelection(TreeList list) { m_list = list; }
-        private List<TreeListNode> Nodes => m_list.GridRows.Cast<DataGridViewRow>().Where(r => r.Selected).Select(m_list.NodeOf).ToList();
+        private List<TreeListNode> Nodes => m_list.GridRows.Cast<DataGridViewRow>().Where(r => r.Selected).Select(m_list.NodeOf).Where(n => n != null).ToList();
         public int Count => Nodes.Count;
         public TreeListNode this[int index] => Nodes[index];
     }
@@ -272,7 +272,7 @@ namespace DevExpress.XtraTreeList
         }
 
         /// <summary>The rows in the order they are shown.</summary>
-        public IList<TreeListNode> Nodes => Rows.Cast<DataGridViewRow>().Select(NodeOf).ToList();
+        public IList<TreeListNode> Nodes => Rows.Cast<DataGridViewRow>().Select(NodeOf).Where(n => n != null).ToList();
 
         public TreeListNode FindNodeByKeyID(object key)
         {
@@ -299,7 +299,7 @@ namespace DevExpress.XtraTreeList
 
         internal TreeListNode NodeOf(DataGridViewRow row)
         {
-            return new TreeListNode(this, ((DataRowView)row.DataBoundItem).Row);
+            return row.DataBoundItem is DataRowView view ? new TreeListNode(this, view.Row) : null;
         }
 
         internal DataGridViewRow GridRow(TreeListNode node)
@@ -329,7 +329,10 @@ namespace DevExpress.XtraTreeList
         {
             if (NodeCellStyle == null || e.RowIndex < 0 || e.RowIndex >= Rows.Count)
                 return;
-            GetCustomNodeCellStyleEventArgs args = new GetCustomNodeCellStyleEventArgs(NodeOf(Rows[e.RowIndex]), Columns[base.Columns[e.ColumnIndex].DataPropertyName]);
+            TreeListNode node = NodeOf(Rows[e.RowIndex]);
+            if (node == null)
+                return;
+            GetCustomNodeCellStyleEventArgs args = new GetCustomNodeCellStyleEventArgs(node, Columns[base.Columns[e.ColumnIndex].DataPropertyName]);
             NodeCellStyle(this, args);
             if (args.Appearance.Font != null)
                 e.CellStyle.Font = args.Appearance.Font;
