@@ -268,17 +268,17 @@ namespace DevExpress.XtraTreeList
                 m_table = (DataTable)value;
                 View = new DataView(m_table);
                 base.DataSource = View;
+                foreach (DataColumn imageField in m_table.Columns.Cast<DataColumn>().Where(c => typeof(Image).IsAssignableFrom(c.DataType)))
+                {
+                    DataGridViewColumn text = GridColumns.Cast<DataGridViewColumn>().First(c => c.DataPropertyName == imageField.ColumnName);
+                    GridColumns.Insert(text.Index, new DataGridViewImageColumn { DataPropertyName = imageField.ColumnName, Name = imageField.ColumnName, HeaderText = imageField.ColumnName });
+                    GridColumns.Remove(text);
+                }
             }
         }
 
         /// <summary>The rows in the order they are shown.</summary>
         public IList<TreeListNode> Nodes => Rows.Cast<DataGridViewRow>().Select(NodeOf).Where(n => n != null).ToList();
-
-        public TreeListNode FindNodeByKeyID(object key)
-        {
-            DataRow row = m_table?.Rows.Find(key);
-            return row == null ? null : new TreeListNode(this, row);
-        }
 
         public TreeListNode FocusedNode
         {
