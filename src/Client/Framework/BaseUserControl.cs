@@ -34,7 +34,7 @@ namespace PELDEBEX.Client.Framework
             get { return Events.Instance; }
         }
 
-        public string ModuleName
+        private string ModuleName
         {
             get { return GetType().GetCustomAttribute<ModuleAttribute>()?.Name; }
         }

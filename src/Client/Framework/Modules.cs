@@ -29,13 +29,6 @@ namespace PELDEBEX.Client.Framework
 
         #region Public Members
 
-        public ModuleInfo(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
         public IModule PrimaryModule { get; set; }
 
         public void AddSupportedEvent(string key, EventModuleHandler handler)
@@ -104,7 +97,7 @@ namespace PELDEBEX.Client.Framework
                 lock (m_modules)
                 {
                     if (!m_modules.TryGetValue(name, out ModuleInfo module))
-                        m_modules[name] = module = new ModuleInfo(name);
+                        m_modules[name] = module = new ModuleInfo();
                     return module;
                 }
             }

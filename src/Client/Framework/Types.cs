@@ -30,25 +30,20 @@ namespace PELDEBEX.Client.Framework.Background.Types
     }
 
     /// <summary>
-    /// One job for the background manager: fetch an item's file for the list that owns it.
+    /// One job for the background manager: fetch an item's file for the list that owns it. The manager fetches
+    /// alike for every request type; the owner and the item's new state travel for the caller's sake.
     /// </summary>
     public class RequestInfo
     {
         public RequestInfo(object owner, RequestType type, ItemType itemType, System.Guid itemId, ItemNew itemNew, BaseArgs args)
         {
-            Owner = owner;
-            Type = type;
             ItemType = itemType;
             ItemId = itemId;
-            ItemNew = itemNew;
             Args = args;
         }
 
-        public object Owner { get; }
-        public RequestType Type { get; }
         public ItemType ItemType { get; }
         public System.Guid ItemId { get; }
-        public ItemNew ItemNew { get; }
         public BaseArgs Args { get; }
     }
 }

@@ -117,8 +117,13 @@ namespace PELDEBEX.Library.BaseTreeList
             ArgsChanged?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Takes the item out of the list; an item that is not there is let be.
+        /// </summary>
         public void RemoveArgs(T args)
         {
+            if (args == null)
+                return;
             DataRow row = m_table.Rows.Find(args.UID);
             if (row != null)
                 m_table.Rows.Remove(row);

@@ -17,13 +17,10 @@ namespace PELDEBEX.Library.BaseWorker
     /// </summary>
     public class CommentReturnArgs
     {
-        public CommentReturnArgs(Guid itemId, string comment)
+        public CommentReturnArgs(string comment)
         {
-            ItemId = itemId;
             Comment = comment;
         }
-
-        public Guid ItemId { get; }
 
         public string Comment { get; }
     }
@@ -76,7 +73,7 @@ namespace PELDEBEX.Library.BaseWorker
                     T result = Update(args, itemNew);
                     m_treeList.UpdateArgs(result, false, true);
                     updated.Add(result);
-                    ret.Add(new CommentReturnArgs(result.ItemId, frm.CommentText));
+                    ret.Add(new CommentReturnArgs(frm.CommentText));
                 }
             }
             if (updated.Count > 0)

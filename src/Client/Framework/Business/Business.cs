@@ -38,7 +38,6 @@ namespace PELDEBEX.Client.Framework.Business
     /// </summary>
     public class CategoryItem
     {
-        public string Name { get; set; }
     }
 
     public static class Core
