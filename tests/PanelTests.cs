@@ -183,6 +183,12 @@ namespace PELDEBEX.Tests
                 Assert.True(Bold(ui, "a.png"));
                 Assert.False(OnServer("a.png").ItemNewIsRead);
                 Assert.Equal("PELDEBEX - Scans (2 unread)", ui.Main.Text);
+
+                ui.Select("a.png", "b.png");
+                ui.Click("m_mnuMarkRead");
+                Assert.False(Bold(ui, "a.png") || Bold(ui, "b.png"));
+                Assert.True(OnServer("a.png").ItemNewIsRead && OnServer("b.png").ItemNewIsRead);
+                Assert.Equal("PELDEBEX - Scans (0 unread)", ui.Main.Text);
             }, "a.png", "b.png");
         }
 
@@ -193,6 +199,9 @@ namespace PELDEBEX.Tests
             {
                 ui.Select("a.png");
                 Assert.False(ui.Button("m_mnuComment").Available);
+                Ui.Answer(f => DialogResult.Cancel);
+                Assert.Empty(new CommentWorker(ui.List).Run(ui.List.SelectionArgs, true, true, Global.FrmMain));
+                Assert.Null(OnServer("a.png").Comment);
                 Ui.Answer(f => { Ui.Find<TextBox>(f).Text = "checked"; return DialogResult.OK; });
                 IList<Library.BaseWorker.CommentReturnArgs> ret = new CommentWorker(ui.List).Run(ui.List.SelectionArgs, true, true, Global.FrmMain);
                 Assert.Equal("checked", ret.Single().Comment);

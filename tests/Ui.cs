@@ -45,7 +45,10 @@ namespace PELDEBEX.Tests
                     ui.List = Find<ctrlBaseTreeList<NewScanEventArgs>>(ui.Main);
                     WaitUntil(() => Client.Global.Global.IsFinishedLoading);
                     Pump(300);
+                    m_answerError = null;
                     body(ui);
+                    if (m_answerError != null)
+                        throw m_answerError;
                 }
                 finally
                 {
@@ -84,6 +87,9 @@ namespace PELDEBEX.Tests
         }
 
         private static readonly BlockingCollection<Action> m_work = StartUiThread();
+
+        /// <summary>What went wrong in a dialog's answer; the dialog is cancelled so that the test goes on to fail.</summary>
+        private static Exception m_answerError;
 
         private static BlockingCollection<Action> StartUiThread()
         {
@@ -178,7 +184,15 @@ namespace PELDEBEX.Tests
                 if (form == null)
                     return;
                 timer.Dispose();
-                DialogResult? result = handler(form);
+                DialogResult? result = DialogResult.Cancel;
+                try
+                {
+                    result = handler(form);
+                }
+                catch (Exception ex)
+                {
+                    m_answerError = ex;
+                }
                 if (result != null)
                     form.DialogResult = result.Value;
             };
