@@ -7,9 +7,9 @@ using System.Windows.Forms;
 
 namespace DevExpress.XtraBars
 {
-    public enum BarCanDockStyle { Top, Bottom, Left, Right, All }
-    public enum BarDockStyle { None, Top, Bottom, Left, Right }
-    public enum BarItemPaintStyle { Standard, Caption, CaptionGlyph, CaptionInMenu }
+    public enum BarCanDockStyle { Top }
+    public enum BarDockStyle { None, Top }
+    public enum BarItemPaintStyle { Standard, CaptionGlyph }
     public enum BarLinkUserDefines { None, PaintStyle }
     public enum BarItemVisibility { Always, Never }
 

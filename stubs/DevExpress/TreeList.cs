@@ -115,7 +115,7 @@ namespace DevExpress.XtraTreeList.Columns
 
 namespace DevExpress.XtraTreeList
 {
-    public enum ShowButtonModeEnum { Default, ShowAlways, ShowForFocusedCell, ShowForFocusedRow, ShowOnlyInEditor }
+    public enum ShowButtonModeEnum { Default, ShowForFocusedCell }
 
     public class TreeListAppearanceCollection
     {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace DevExpress.Utils
 {
-    public enum FormatType { None, Numeric, DateTime, Custom }
+    public enum FormatType { None, DateTime }
 
     public class AppearanceOptions
     {
@@ -56,8 +56,8 @@ namespace DevExpress.XtraEditors
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, Simple }
-    public enum PictureSizeMode { Clip, Stretch, Zoom }
+    public enum BorderStyles { Default, NoBorder }
+    public enum PictureSizeMode { Clip }
 }
 
 namespace DevExpress.XtraEditors.Repository

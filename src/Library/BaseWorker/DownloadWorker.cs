@@ -45,6 +45,8 @@ namespace PELDEBEX.Library.BaseWorker
             List<T> list = new List<T>();
             foreach (T args in param)
             {
+                // Progress always goes to the worker: the window shows it only when the run asked for one,
+                // and WorkerProgress listeners (the preview) need it either way.
                 args.BinaryFilePath = Download(args, true);
                 list.Add(args);
             }
