@@ -98,17 +98,13 @@ namespace PELDEBEX.ServerCluster
             lock (m_states)
             {
                 return Files().Where(f => IdOf("user/" + Path.GetFileName(Path.GetDirectoryName(f))) == userId)
-                    .Select(ScanOf).Where(s => !State(userId, s.Id).IsRemoved)
-                    .Select(s =>
+                    .Select(ScanOf).Select(s => (scan: s, state: State(userId, s.Id))).Where(p => !p.state.IsRemoved)
+                    .Select(p => new ScanUser(p.scan)
                     {
-                        ItemState state = State(userId, s.Id);
-                        return new ScanUser(s)
-                        {
-                            Comment = state.Comment,
-                            CommentId = state.CommentId,
-                            ItemNewIsRead = state.IsRead,
-                            ItemNewTimestamp = state.Timestamp ?? s.TransferTime
-                        };
+                        Comment = p.state.Comment,
+                        CommentId = p.state.CommentId,
+                        ItemNewIsRead = p.state.IsRead,
+                        ItemNewTimestamp = p.state.Timestamp ?? p.scan.TransferTime
                     })
                     .Where(s => s.ItemNewTimestamp > fromTimestamp).ToList();
             }
