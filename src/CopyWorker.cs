@@ -79,7 +79,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
             List<string> clipboards = new List<string>();
 		    foreach (NewScanEventArgs argse in args)
 		    {
-                clipboards.Add(GetTempClipboardFile(argse));
+                string clipboard = GetTempClipboardFile(argse);
+                if (clipboard != null)
+                    clipboards.Add(clipboard);
 		    }
 			
 		    // Copy the list into an array because the drag item takes an array of scans.
@@ -93,8 +95,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
 			DataObject dataObject = new DataObject();
             dataObject.SetData(typeof(DragItem<NewScanEventArgs>), dragItem);
 
-			// Entries are null for scans whose binary file is missing, so the file drop list can
-			// hold nulls alongside real paths.
+			// Scans whose binary file is missing have no entry in the file drop list.
 			dataObject.SetData(DataFormats.FileDrop, true, clipboards.ToArray());
 
 			// Passing true keeps the data on the clipboard after the application exits.
@@ -106,10 +107,10 @@ namespace PELDEBEX.Client.Scan.LogPanel
         public static string GetTempClipboardFile(NewScanEventArgs obj)
         {
             // The temp file takes the scan's own file name, so a second copy of the same name
-            // fails while the first file still exists.
+            // replaces the first file.
             string clipboard = System.IO.Path.Combine(Disk.GetTempFolder(Global.Global.TempPath), obj.Scan.FileName);
             if(System.IO.File.Exists(obj.BinaryFilePath))
-                System.IO.File.Copy(obj.BinaryFilePath, clipboard);
+                System.IO.File.Copy(obj.BinaryFilePath, clipboard, true);
             else
             {
                 // Null signals that there was no local binary file to copy.

@@ -45,8 +45,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
                 string targetPath = string.Format("{0}{1}{2}", PELDEBEX.Library.ClientLibrary.Disk.GetTempFolder(Global.Global.TempPath), Path.DirectorySeparatorChar,
                     PELDEBEX.Library.CommonLibrary.Format.FormatFilename(args.Scan.FileName));
 
-                // File.Move throws if targetPath already exists, so reopening a scan whose file is
-                // still there fails here.
+                // File.Move throws if targetPath already exists, so the file of an earlier open of
+                // the same name is deleted first.
+                File.Delete(targetPath);
                 File.Move(file, targetPath);
 
                 return targetPath;

@@ -84,11 +84,15 @@ namespace PELDEBEX.Tests
             Ui.Run(ui =>
             {
                 ui.Select("a b.png");
-                string text = null;
-                Ui.Answer(f => { text = Ui.Text(f) + "|" + f.Text; return DialogResult.OK; });
-                ui.Click("m_mnuOpen");
-                Assert.True(File.Exists(Path.Combine(Global.TempPath, "a b.png")));
-                Assert.EndsWith("|Scan", text);
+                // The second open replaces the file of the first.
+                for (int i = 0; i < 2; i++)
+                {
+                    string text = null;
+                    Ui.Answer(f => { text = Ui.Text(f) + "|" + f.Text; return DialogResult.OK; });
+                    ui.Click("m_mnuOpen");
+                    Assert.True(File.Exists(Path.Combine(Global.TempPath, "a b.png")));
+                    Assert.EndsWith("|Scan", text);
+                }
             }, "a b.png");
         }
 
@@ -99,6 +103,10 @@ namespace PELDEBEX.Tests
             {
                 ui.Select("a.png", "b.png");
                 ui.Click("m_mnuCopy");
+                string error = null;
+                using (Ui.Answer(f => { error = Ui.Text(f); return DialogResult.OK; }))
+                    ui.Click("m_mnuCopy");
+                Assert.Null(error);
                 IDataObject data = Clipboard.GetDataObject();
                 string[] files = (string[])data.GetData(DataFormats.FileDrop);
                 Assert.Equal(new[] { "a.png", "b.png" }, files.Select(Path.GetFileName).OrderBy(f => f));

@@ -175,7 +175,7 @@ namespace PELDEBEX.Tests
         /// </summary>
         public static string Text(Form form) => form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text;
 
-        public static void Answer(Func<Form, DialogResult?> handler)
+        public static System.Windows.Forms.Timer Answer(Func<Form, DialogResult?> handler)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += delegate
@@ -197,6 +197,7 @@ namespace PELDEBEX.Tests
                     form.DialogResult = result.Value;
             };
             timer.Start();
+            return timer;
         }
 
         public static T Find<T>(Control parent) where T : Control
