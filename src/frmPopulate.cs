@@ -35,7 +35,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
             
             #region Initialize
 
-            showCarInfo(filepath);
+            showCardInfo(filepath);
             // Applied after the designer texts so localized strings replace them.
             changeUILanguage();
             // The language event is static and would keep this form alive; Dispose detaches it.
@@ -129,9 +129,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
         /// Open an existing xml file, for populating a business card entry into the address book.
         /// </summary>
         /// <param name="filePath">Xml file path.</param>
-        public void showCarInfo(string filePath)
+        public void showCardInfo(string filePath)
         {
-            showCarInfo(filePath, null);
+            showCardInfo(filePath, null);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
         /// </summary>
         /// <param name="filePath">Xml file path.</param>
         /// <param name="category">Specified category for new contact.</param>
-        public void showCarInfo(string filePath, CategoryItem category)
+        public void showCardInfo(string filePath, CategoryItem category)
         {
             var cardDetail = PELDEBEX.Library.ClientLibrary.BusinessCard.getCardFromXml(filePath);
             // Requires at least one card in the file; an empty card list throws here. Only the
@@ -186,14 +186,11 @@ namespace PELDEBEX.Client.Scan.LogPanel
         /// </summary>
         private void changeUILanguage()
         {
-            // level-1
             if (!LanguageService.Enabled)
                 return;
 
-            // level-2
             Text = LanguageService.GetString("Form.Scan.LogPanel.frmPopulate.Title");
 
-            // level-3
             m_btnPopulate.Text = LanguageService.GetString("Common.Button.Populate");
             m_btnCancel.Text = LanguageService.GetString("Common.Button.Cancel");
         }
