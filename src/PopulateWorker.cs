@@ -47,10 +47,10 @@ namespace PELDEBEX.Client.Scan.LogPanel
         {
         }
 
-        public PopulateWorker(ctrlBaseTreeList<NewScanEventArgs> treeList, IScanDB itemRelationDB, IItemNewDB itemNewDB)
+        public PopulateWorker(ctrlBaseTreeList<NewScanEventArgs> treeList, IScanDB itemDB, IItemNewDB itemNewDB)
         {
             m_treeList = treeList;
-            m_itemDB = itemRelationDB;
+            m_itemDB = itemDB;
             m_itemNewDB = itemNewDB;
         }
 
@@ -74,11 +74,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
         /// </summary>
         private void Associate(NewScanEventArgs args)
         {
-            string msg;
             string caption;
             string filepath;
             string binaryFilePath;
-            Exception ex;
             try
             {
                 #region Download the business card xml file first
@@ -95,18 +93,15 @@ namespace PELDEBEX.Client.Scan.LogPanel
                     // A transfer exception of type NOERROR is logged but shown to no one; the
                     // worker just stops.
                     if (ftEx.Type == FileTransferException.ExceptionType.NOERROR) return;
-                    msg = ftEx.Message;
                     caption = LanguageService.GetString("Common.Message.PopulateFailed.Caption");
-                    PELDEBEXMessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    PELDEBEXMessageBox.Show(ftEx.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 catch (Exception readEx)
                 {
-                    ex = readEx;
-                    m_logger.Error("Failed to populate scan item!", ex);
-                    msg = ex.Message;
+                    m_logger.Error("Failed to populate scan item!", readEx);
                     caption = LanguageService.GetString("Dialog.Scan.1");
-                    PELDEBEXMessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    PELDEBEXMessageBox.Show(readEx.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 #endregion
@@ -134,11 +129,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
                 }
                 catch (Exception uploadEx)
                 {
-                    ex = uploadEx;
-                    m_logger.Error("Failed to update download manager!", ex);
-                    msg = ex.Message;
+                    m_logger.Error("Failed to update download manager!", uploadEx);
                     caption = LanguageService.GetString("Dialog.Scan.1");
-                    PELDEBEXMessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    PELDEBEXMessageBox.Show(uploadEx.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 #endregion
@@ -178,11 +171,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
                         }
                         catch (Exception itemExp)
                         {
-                            ex = itemExp;
-                            m_logger.Error("Failed to remove scan item from server!", ex);
-                            msg = ex.Message;
+                            m_logger.Error("Failed to remove scan item from server!", itemExp);
                             caption = LanguageService.GetString("Common.Dialog.5");
-                            PELDEBEXMessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            PELDEBEXMessageBox.Show(itemExp.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
                         #endregion
@@ -196,11 +187,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
                         }
                         catch (Exception customExp)
                         {
-                            ex = customExp;
-                            m_logger.Error("Failed to remove scan from list!", ex);
-                            msg = ex.Message;
+                            m_logger.Error("Failed to remove scan from list!", customExp);
                             caption = LanguageService.GetString("Common.Dialog.5");
-                            PELDEBEXMessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            PELDEBEXMessageBox.Show(customExp.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }
                         #endregion
                     }
@@ -208,10 +197,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
             }
             catch (Exception exception)
             {
-                ex = exception;
-                m_logger.Error(ex);
+                m_logger.Error(exception);
                 caption = LanguageService.GetString("Common.Message.PopulateFailed.Caption");
-                PELDEBEXMessageBox.Show(ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                PELDEBEXMessageBox.Show(exception.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 
