@@ -46,9 +46,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
         {
             // The scan returned by the update replaces the one held in args, so later reads see
             // the saved comment rather than the stale copy.
-            PELDEBEX.ServerCluster.Scan.Scan scan = itemDB.Update(args.Scan, itemNew);
-
-            args.Scan = scan;
+            args.Scan = itemDB.Update(args.Scan, itemNew);
             return args;     
         }
     }

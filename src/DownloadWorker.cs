@@ -35,9 +35,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
 
             try
             {
-                string file = itemDB.ReadPath(args.ItemId);
-
-                return file;
+                return itemDB.ReadPath(args.ItemId);
             }
             finally
             {

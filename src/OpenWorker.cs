@@ -81,10 +81,8 @@ namespace PELDEBEX.Client.Scan.LogPanel
             {
                 try
                 {
-                    string filePath = item.BinaryFilePath;
                     var process = new Process();
-                    var startInfo = new ProcessStartInfo() { FileName = filePath };
-                    process.StartInfo = startInfo;
+                    process.StartInfo = new ProcessStartInfo() { FileName = item.BinaryFilePath };
                     // Shell execution is what lets a document path, not only an executable, be
                     // launched with its default program.
                     process.StartInfo.UseShellExecute = true;
