@@ -77,9 +77,9 @@ namespace PELDEBEX.Client.Scan.LogPanel
         protected override DataObject GetDragObj(IList<NewScanEventArgs> args)
 		{
             List<string> clipboards = new List<string>();
-		    foreach (NewScanEventArgs argse in args)
+		    foreach (NewScanEventArgs item in args)
 		    {
-                string clipboard = GetTempClipboardFile(argse);
+                string clipboard = GetTempClipboardFile(item);
                 if (clipboard != null)
                     clipboards.Add(clipboard);
 		    }

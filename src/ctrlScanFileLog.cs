@@ -429,7 +429,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
                 // The worker is kept, because RefreshData runs it again on reconnect. RefreshData
                 // therefore depends on InitArgs having run first.
                 m_loadWorker = new LoadWorker(this);
-                IList<NewScanEventArgs> items = m_loadWorker.Run(true, true, false, Global.Global.FrmMain);
+                m_loadWorker.Run(true, true, false, Global.Global.FrmMain);
             }
             catch (Exception ex)
             {
@@ -755,18 +755,18 @@ namespace PELDEBEX.Client.Scan.LogPanel
                     // example, with three selected items of which two are read and one unread,
                     // both menu items end up enabled. With all three read, Mark as Read is
                     // disabled and only Mark as Unread is enabled.
-                    bool all_enable_mark_as_read = true;
-                    bool all_enable_mark_as_unread = true;
+                    bool all_read = true;
+                    bool all_unread = true;
                     for (int i = 0; i < m_lvwList.Selection.Count; i++)
                     {
                         NewScanEventArgs node = m_lvwList.FindArgs(m_lvwList.Selection[i]);
                         if (node.IsRead)
-                            all_enable_mark_as_unread = false;
+                            all_unread = false;
                         else
-                            all_enable_mark_as_read = false;
+                            all_read = false;
                     }
-                    m_mnuMarkRead.Enabled = !all_enable_mark_as_read;
-                    m_mnuMarkUnread.Enabled = !all_enable_mark_as_unread;
+                    m_mnuMarkRead.Enabled = !all_read;
+                    m_mnuMarkUnread.Enabled = !all_unread;
                 }
 
                 // When the View feature is not enabled, the Comment item is hidden. Nothing in
@@ -1051,7 +1051,7 @@ namespace PELDEBEX.Client.Scan.LogPanel
             try
             {
                 CommentWorker worker = new CommentWorker(m_lvwList);
-                IList<CommentReturnArgs> ret = worker.Run(select_nodes, true, true, Global.Global.FrmMain);
+                worker.Run(select_nodes, true, true, Global.Global.FrmMain);
             }
             catch (Exception ex)
             {
